@@ -1,0 +1,81 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using Security.Rsa;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class SoftwareRsaTests
+    {
+        private static readonly SoftwareRsa Key = NewKey();
+        private static readonly byte[] Message = Encoding.UTF8.GetBytes("attack at dawn");
+
+        private static SoftwareRsa NewKey()
+        {
+            SoftwareRsa rsa = new SoftwareRsa(1024);
+            rsa.GenerateKey(65537);
+            return rsa;
+        }
+
+        private static RSA SystemRsa(SoftwareRsa rsa)
+        {
+            RSA system = RSA.Create();
+            system.ImportParameters(rsa.ExportParameters(true));
+            return system;
+        }
+
+        [Fact]
+        public void GenerateKeyMakesAValidKeyPair()
+        {
+            Assert.True(Key.HasValidKeyPair());
+            Assert.Equal(1024, Key.KeySize);
+        }
+
+        [Fact]
+        public void Pkcs1EncryptionAgreesWithSystemRsa()
+        {
+            using RSA system = SystemRsa(Key);
+            byte[] cipher = Key.PadPkcs1Block(Message, false);
+            Assert.Equal(Message, system.Decrypt(cipher, RSAEncryptionPadding.Pkcs1));
+            byte[] systemCipher = system.Encrypt(Message, RSAEncryptionPadding.Pkcs1);
+            Assert.Equal(Message, Key.UnpadPkcs1Block(systemCipher, false));
+        }
+
+        [Fact]
+        public void ImportParametersTakesASystemKey()
+        {
+            using RSA system = RSA.Create(1024);
+            SoftwareRsa rsa = new SoftwareRsa(1024);
+            rsa.ImportParameters(system.ExportParameters(true));
+            byte[] cipher = system.Encrypt(Message, RSAEncryptionPadding.Pkcs1);
+            Assert.Equal(Message, rsa.UnpadPkcs1Block(cipher, false));
+            RSAParameters expected = system.ExportParameters(false);
+            RSAParameters exported = rsa.ExportParameters(false);
+            Assert.Equal(expected.Modulus, exported.Modulus);
+            Assert.Equal(expected.Exponent, exported.Exponent);
+        }
+
+        [Fact]
+        public void RawTransformsInvertEachOther()
+        {
+            byte[] x = new byte[128];
+            RandomNumberGenerator.Fill(x);
+            x[0] = 0;
+            Assert.Equal(x, Key.DecryptValue(Key.EncryptValue(x)));
+        }
+
+        [Fact]
+        public void MistakesAreRefused()
+        {
+            Assert.Throws<ArgumentException>(() => new SoftwareRsa(1020));
+            Assert.Throws<ArgumentException>(() => Key.PadPkcs1Block(Message, true));
+            Assert.Throws<ArgumentException>(() => Key.UnpadPkcs1Block(new byte[128], true));
+            Assert.Throws<ArgumentException>(() => Key.PadPkcs1Block(new byte[128 - 10], false));
+            Assert.Throws<ArgumentException>(() => Key.PublicTransform(new byte[127]));
+            SoftwareRsa publicOnly = new SoftwareRsa(1024);
+            publicOnly.ImportParameters(Key.ExportParameters(false));
+            Assert.Throws<ArgumentException>(() => publicOnly.PrivateTransform(new byte[128]));
+        }
+    }
+}
