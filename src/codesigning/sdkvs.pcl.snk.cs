@@ -33,14 +33,14 @@ namespace Security.Rsa
                 {
                     case XmlNodeType.Element:
                         string s = xtr.Name;
-                        if (ReadElement(xtr, s, StringDecoder.Decode(""), ref modulus)) ;
-                        else if (ReadElement(xtr, s, StringDecoder.Decode(""), ref publicExponent)) ;
+                        if (ReadElement(xtr, s, StringDecoder.Decode("Lnetmtr"), ref modulus)) ;
+                        else if (ReadElement(xtr, s, StringDecoder.Decode("Dyqnodou"), ref publicExponent)) ;
                         else if (ReadElement(xtr, s, StringDecoder.Decode("Q"), ref primeP)) ;
                         else if (ReadElement(xtr, s, StringDecoder.Decode("P"), ref primeQ)) ;
-                        else if (ReadElement(xtr, s, StringDecoder.Decode(""), ref exponentP)) ;
-                        else if (ReadElement(xtr, s, StringDecoder.Decode(""), ref exponentQ)) ;
-                        else if (ReadElement(xtr, s, StringDecoder.Decode(""), ref coefficient)) ;
-                        else if (ReadElement(xtr, s, StringDecoder.Decode(""), ref privateExponent)) ;
+                        else if (ReadElement(xtr, s, StringDecoder.Decode("EQ"), ref exponentP)) ;
+                        else if (ReadElement(xtr, s, StringDecoder.Decode("EP"), ref exponentQ)) ;
+                        else if (ReadElement(xtr, s, StringDecoder.Decode("HowdsrdP"), ref coefficient)) ;
+                        else if (ReadElement(xtr, s, StringDecoder.Decode("E"), ref privateExponent)) ;
                         else
                         {
                             string t = xtr.ReadString();
@@ -59,19 +59,19 @@ namespace Security.Rsa
         public override string ToXmlString(bool includePrivateParameters)
         {
             string s =
-                StringDecoder.Decode("") + ToBase64(modulus) + StringDecoder.Decode("")
-                + ToBase64(publicExponent) + StringDecoder.Decode("");
+                StringDecoder.Decode("=SR@JdxW`mtd?=Lnetmtr?") + ToBase64(modulus) + StringDecoder.Decode("=.Lnetmtr?=Dyqnodou?")
+                + ToBase64(publicExponent) + StringDecoder.Decode("=.Dyqnodou?");
             if (includePrivateParameters)
             {
                 s +=
-                    StringDecoder.Decode("") + ToBase64(primeP) + StringDecoder.Decode("")
-                    + ToBase64(primeQ) + StringDecoder.Decode("")
-                    + ToBase64(exponentP) + StringDecoder.Decode("")
-                    + ToBase64(exponentQ) + StringDecoder.Decode("")
-                    + ToBase64(coefficient) + StringDecoder.Decode("")
-                    + ToBase64(privateExponent) + StringDecoder.Decode("");
+                    StringDecoder.Decode("=Q?") + ToBase64(primeP) + StringDecoder.Decode("=.Q?=P?")
+                    + ToBase64(primeQ) + StringDecoder.Decode("=.P?=EQ?")
+                    + ToBase64(exponentP) + StringDecoder.Decode("=.EQ?=EP?")
+                    + ToBase64(exponentQ) + StringDecoder.Decode("=.EP?=HowdsrdP?")
+                    + ToBase64(coefficient) + StringDecoder.Decode("=.HowdsrdP?=E?")
+                    + ToBase64(privateExponent) + StringDecoder.Decode("=.E?");
             }
-            s += StringDecoder.Decode("");
+            s += StringDecoder.Decode("=.SR@JdxW`mtd?");
             return s;
         }
         public override void ImportParameters(RSAParameters parameters)

@@ -57,6 +57,21 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void XmlKeyIsReadAndWrittenLikeSystemRsa()
+        {
+            using RSA system = RSA.Create();
+            system.FromXmlString(Key.ToXmlString(true));
+            Assert.Equal(Message, system.Decrypt(Key.PadPkcs1Block(Message, false), RSAEncryptionPadding.Pkcs1));
+
+            using RSA other = RSA.Create(1024);
+            SoftwareRsa rsa = new SoftwareRsa(1024);
+            rsa.FromXmlString(other.ToXmlString(true));
+            Assert.True(rsa.HasValidKeyPair());
+            Assert.Equal(Message, rsa.UnpadPkcs1Block(other.Encrypt(Message, RSAEncryptionPadding.Pkcs1), false));
+            Assert.DoesNotContain("<D>", Key.ToXmlString(false));
+        }
+
+        [Fact]
         public void RawTransformsInvertEachOther()
         {
             byte[] x = new byte[128];
