@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography;
 using System.Text;
 using Security.Rsa;
 
@@ -7,3 +8,6 @@ rsa.GenerateKey(65537);
 Console.WriteLine("Valid key pair: " + rsa.HasValidKeyPair());
 byte[] cipher = rsa.PadPkcs1Block(Encoding.UTF8.GetBytes(args[0]), false);
 Console.WriteLine("Decrypted: " + Encoding.UTF8.GetString(rsa.UnpadPkcs1Block(cipher, false)));
+byte[] signature = rsa.SignData(Encoding.UTF8.GetBytes(args[0]), new SHA1CryptoServiceProvider());
+Console.WriteLine("Signature verifies: " + rsa.VerifyData(Encoding.UTF8.GetBytes(args[0]), new SHA1CryptoServiceProvider(), signature));
+Console.WriteLine("Signature verifies for changed text: " + rsa.VerifyData(Encoding.UTF8.GetBytes(args[0] + "!"), new SHA1CryptoServiceProvider(), signature));

@@ -253,9 +253,9 @@ namespace Security.Rsa
         public HashKind GetHashKindByName(string name)
         {
             HashKind retval;
-            if (string.Compare(name, CryptoConfig.MapNameToOID(StringDecoder.Decode("")), true) == 0)
+            if (string.Compare(name, CryptoConfig.MapNameToOID(StringDecoder.Decode("LE4")), true) == 0)
                 retval = HashKind.Md5;
-            else if (string.Compare(name, CryptoConfig.MapNameToOID(StringDecoder.Decode("")), true) == 0)
+            else if (string.Compare(name, CryptoConfig.MapNameToOID(StringDecoder.Decode("RI@0")), true) == 0)
                 retval = HashKind.Sha1;
             else
                 throw new ArgumentException(StringDecoder.Decode(""));
@@ -379,9 +379,9 @@ namespace Security.Rsa
             return VerifyHash(hashbytes, signature, ha);
         }
 
-        private static byte[] MdDigestInfoPrefix;
+        private static byte[] MdDigestInfoPrefix = { 0x30, 0x20, 0x30, 0x0c, 0x06, 0x08, 0x2a, 0x86, 0x48, 0x86, 0xf7, 0x0d, 0x02, 0x00, 0x05, 0x00, 0x04, 0x10 };
 
-        private static byte[] Sha1DigestInfoPrefix;
+        private static byte[] Sha1DigestInfoPrefix = { 0x30, 0x21, 0x30, 0x09, 0x06, 0x05, 0x2b, 0x0e, 0x03, 0x02, 0x1a, 0x05, 0x00, 0x04, 0x14 };
 
 
         
@@ -405,8 +405,8 @@ namespace Security.Rsa
 		}
 
 
-        public override string KeyExchangeAlgorithm { get { return StringDecoder.Decode(""); } }
-        public override string SignatureAlgorithm { get { return StringDecoder.Decode(""); } }
+        public override string KeyExchangeAlgorithm { get { return StringDecoder.Decode("SR@,QJBR0,JdxDy"); } }
+        public override string SignatureAlgorithm { get { return StringDecoder.Decode("iuuq;..vvv/v2/nsf.3111.18.ylmerhf\"sr`,ri`0"); } }
         public override int KeySize { get { return keyBytes * 8; } set { throw new ArgumentException(StringDecoder.Decode("")); } }
 		
 		protected override void Dispose(bool disposing)

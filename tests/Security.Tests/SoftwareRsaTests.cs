@@ -81,6 +81,52 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void HashSignaturesAgreeWithSystemRsa()
+        {
+            using RSA system = SystemRsa(Key);
+            byte[] sha1 = SHA1.HashData(Message);
+            byte[] signature = Key.SignHash(sha1, CryptoConfig.MapNameToOID("SHA1"));
+            Assert.True(system.VerifyHash(sha1, signature, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
+
+            byte[] md5 = MD5.HashData(Message);
+            byte[] systemSignature = system.SignHash(md5, HashAlgorithmName.MD5, RSASignaturePadding.Pkcs1);
+            string md5Oid = CryptoConfig.MapNameToOID("MD5");
+            Assert.True(Key.VerifyHash(md5, md5Oid, systemSignature));
+            md5[0] ^= 1;
+            Assert.False(Key.VerifyHash(md5, md5Oid, systemSignature));
+        }
+
+        [Fact]
+        public void DataSignaturesAgreeWithSystemRsa()
+        {
+            using RSA system = SystemRsa(Key);
+            byte[] signature = Key.SignData(Message, new SHA1CryptoServiceProvider());
+            Assert.True(Key.VerifyData(Message, new SHA1CryptoServiceProvider(), signature));
+            Assert.True(system.VerifyData(Message, signature, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
+            byte[] changed = (byte[])Message.Clone();
+            changed[0] ^= 1;
+            Assert.False(Key.VerifyData(changed, new SHA1CryptoServiceProvider(), signature));
+        }
+
+        [Fact]
+        public void SignatureBranchesAndMistakes()
+        {
+            byte[] raw = Encoding.UTF8.GetBytes("no digest info");
+            Assert.True(Key.VerifyHash(raw, Key.SignHash(raw, SoftwareRsa.HashKind.None), SoftwareRsa.HashKind.None));
+            Assert.Throws<ArgumentException>(() => Key.SignHash(new byte[16], SoftwareRsa.HashKind.Sha1));
+            Assert.Throws<ArgumentException>(() => Key.SignHash(new byte[32], CryptoConfig.MapNameToOID("SHA256")));
+            Assert.Throws<ArgumentException>(() => Key.SignData(Message, SHA256.Create()));
+        }
+
+        [Fact]
+        public void AlgorithmNamesAndFixedKeySize()
+        {
+            Assert.Equal("RSA-PKCS1-KeyEx", Key.KeyExchangeAlgorithm);
+            Assert.Equal("http://www.w3.org/2000/09/xmldsig#rsa-sha1", Key.SignatureAlgorithm);
+            Assert.Throws<ArgumentException>(() => Key.KeySize = 2048);
+        }
+
+        [Fact]
         public void MistakesAreRefused()
         {
             Assert.Throws<ArgumentException>(() => new SoftwareRsa(1020));
