@@ -102,8 +102,6 @@ namespace Security.Rsa
 
         private static bool IsProbablePrime(BigInteger n, int confidence, Random rand)
         {
-            if (n < 4) return n == 2 || n == 3;
-            if (n.IsEven) return false;
             BigInteger d = n - 1;
             int s = 0;
             while (d.IsEven)
