@@ -5,9 +5,10 @@ using Security.Rsa;
 
 SoftwareRsa rsa = new SoftwareRsa(1024);
 rsa.GenerateKey(65537);
+byte[] text = Encoding.UTF8.GetBytes(args[0]);
 Console.WriteLine("Valid key pair: " + rsa.HasValidKeyPair());
-byte[] cipher = rsa.PadPkcs1Block(Encoding.UTF8.GetBytes(args[0]), false);
+byte[] cipher = rsa.PadPkcs1Block(text, false);
 Console.WriteLine("Decrypted: " + Encoding.UTF8.GetString(rsa.UnpadPkcs1Block(cipher, false)));
-byte[] signature = rsa.SignData(Encoding.UTF8.GetBytes(args[0]), new SHA1CryptoServiceProvider());
-Console.WriteLine("Signature verifies: " + rsa.VerifyData(Encoding.UTF8.GetBytes(args[0]), new SHA1CryptoServiceProvider(), signature));
+byte[] signature = rsa.SignData(text, new SHA1CryptoServiceProvider());
+Console.WriteLine("Signature verifies: " + rsa.VerifyData(text, new SHA1CryptoServiceProvider(), signature));
 Console.WriteLine("Signature verifies for changed text: " + rsa.VerifyData(Encoding.UTF8.GetBytes(args[0] + "!"), new SHA1CryptoServiceProvider(), signature));
