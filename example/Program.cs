@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Security.Rsa;
 
-SoftwareRsa rsa = new SoftwareRsa(1024);
+SoftwareRsa rsa = new SoftwareRsa(2048);
 rsa.GenerateKey(65537);
 byte[] text = Encoding.UTF8.GetBytes(args[0]);
 Console.WriteLine("Valid key pair: " + rsa.HasValidKeyPair());
