@@ -41,19 +41,19 @@ namespace Security.Rsa
         }
 
         // The value as unsigned big-endian bytes, no leading zero byte.
-        public byte[] au()
+        public byte[] GetBytes()
         {
             return value.ToByteArray(true, true);
         }
 
         // The greatest common divisor of this value and other.
-        public BigNumber ae(BigNumber other)
+        public BigNumber Gcd(BigNumber other)
         {
             return new BigNumber(BigInteger.GreatestCommonDivisor(value, other.value));
         }
 
         // The inverse of this value modulo m (extended Euclid).
-        public BigNumber at(BigNumber m)
+        public BigNumber ModInverse(BigNumber m)
         {
             BigInteger r0 = m.value, r1 = BigInteger.Remainder(value, m.value);
             BigInteger t0 = BigInteger.Zero, t1 = BigInteger.One;
@@ -72,13 +72,13 @@ namespace Security.Rsa
         }
 
         // This value to the power e, modulo m.
-        public BigNumber ac(BigNumber e, BigNumber m)
+        public BigNumber ModPow(BigNumber e, BigNumber m)
         {
             return new BigNumber(BigInteger.ModPow(value, e.value, m.value));
         }
 
         // A random probable prime of exactly bits bits, kept after confidence Miller-Rabin rounds.
-        public static BigNumber aq(int bits, int confidence, Random rand)
+        public static BigNumber ProbablePrime(int bits, int confidence, Random rand)
         {
             while (true)
             {

@@ -88,16 +88,16 @@ namespace Security.Rsa
         public override RSAParameters ExportParameters(bool includePrivateParameters)
         {
             RSAParameters ppar = new RSAParameters();
-            ppar.Modulus = modulus.au();
-            ppar.Exponent = publicExponent.au();
+            ppar.Modulus = modulus.GetBytes();
+            ppar.Exponent = publicExponent.GetBytes();
             if (includePrivateParameters)
             {
-                ppar.P = primeP.au();
-                ppar.Q = primeQ.au();
-                ppar.DP = exponentP.au();
-                ppar.DQ = exponentQ.au();
-                ppar.InverseQ = coefficient.au();
-                ppar.D = privateExponent.au();
+                ppar.P = primeP.GetBytes();
+                ppar.Q = primeQ.GetBytes();
+                ppar.DP = exponentP.GetBytes();
+                ppar.DQ = exponentQ.GetBytes();
+                ppar.InverseQ = coefficient.GetBytes();
+                ppar.D = privateExponent.GetBytes();
             }
             return ppar;
         } 
@@ -124,8 +124,8 @@ namespace Security.Rsa
                 q = null;
                 while (true)
                 {
-                    p = BigNumber.aq(npart, 20, rand);
-                    q = BigNumber.aq(npart, 20, rand);
+                    p = BigNumber.ProbablePrime(npart, 20, rand);
+                    q = BigNumber.ProbablePrime(npart, 20, rand);
                     if (p == q) continue;
                     if (p < q)
                     {
@@ -136,17 +136,17 @@ namespace Security.Rsa
                     phi1 = p - (BigNumber)1;
                     phi2 = q - (BigNumber)1;
                     phi = phi1 * phi2;
-                    gcd = phi.ae(publicExp);
+                    gcd = phi.Gcd(publicExp);
                     if (gcd == (BigNumber)1) break;
                 }
                 modulus = p * q;
                 publicExponent = publicExp;
                 primeP = p;
                 primeQ = q;
-                privateExponent = publicExp.at(phi);
-                exponentP = privateExponent.ac((BigNumber)1, phi1);
-                exponentQ = privateExponent.ac((BigNumber)1, phi2);
-                coefficient = q.at(p);
+                privateExponent = publicExp.ModInverse(phi);
+                exponentP = privateExponent.ModPow((BigNumber)1, phi1);
+                exponentQ = privateExponent.ModPow((BigNumber)1, phi2);
+                coefficient = q.ModInverse(p);
                 seed = new byte[keyBytes - 1];
                 RNGCryptoServiceProvider g = new RNGCryptoServiceProvider();
                 g.GetBytes(seed);
@@ -165,8 +165,8 @@ namespace Security.Rsa
                 throw new ArgumentException(StringDecoder.Decode(""));
             BigNumber en = new BigNumber(data);
             if (en >= modulus) throw new ArgumentException(StringDecoder.Decode(""));
-            en = en.ac(publicExponent, modulus);
-            byte[] retvals = en.au();
+            en = en.ModPow(publicExponent, modulus);
+            byte[] retvals = en.GetBytes();
             return PadLeft(retvals, keyBytes);
         }
         public byte[] PrivateTransform(byte[] data)
@@ -180,8 +180,8 @@ namespace Security.Rsa
             }
             BigNumber en = new BigNumber(data);
             if (en >= modulus) throw new ArgumentException(StringDecoder.Decode(""));
-            en = en.ac(privateExponent, modulus);
-            byte[] retvals = en.au();
+            en = en.ModPow(privateExponent, modulus);
+            byte[] retvals = en.GetBytes();
             return PadLeft(retvals, keyBytes);
         }
         public bool HasValidKeyPair()
@@ -194,7 +194,7 @@ namespace Security.Rsa
             BigNumber phi1 = primeP - (BigNumber)1;
             BigNumber phi2 = primeQ - (BigNumber)1;
             BigNumber phi = phi1 * phi2;
-            BigNumber etest = publicExponent.ae(phi);
+            BigNumber etest = publicExponent.Gcd(phi);
             if (etest != (BigNumber)1)
             {
                 return false;
@@ -448,7 +448,7 @@ namespace Security.Rsa
         
         private string ToBase64(BigNumber value)
         {
-            byte[] bytes = value.au();
+            byte[] bytes = value.GetBytes();
             return Convert.ToBase64String(bytes);
         }
         private bool ReadElement(XmlReader reader, string name, string expected, ref BigNumber value)
