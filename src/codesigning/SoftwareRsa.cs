@@ -214,7 +214,7 @@ namespace Security.Rsa
             byte[] stbytes = new byte[keyBytes];
 
             stbytes[0] = 0;
-            stbytes[1] = 2;
+            stbytes[1] = BlockTypeEncrypt;
             byte[] padbytes = new byte[padcount];
             RNGCryptoServiceProvider g = new RNGCryptoServiceProvider();
             g.GetBytes(padbytes);
@@ -236,7 +236,7 @@ namespace Security.Rsa
             if (useOaep)
                 throw new ArgumentException(StringDecoder.Decode(""));
             byte[] stbytes = PrivateTransform(data);
-            if ((stbytes[0] != 0) || (stbytes[1] != 2))
+            if ((stbytes[0] != 0) || (stbytes[1] != BlockTypeEncrypt))
                 throw new ArgumentException(StringDecoder.Decode(""));
             int bytelen = stbytes.Length;
             int pos = 2;
