@@ -43,7 +43,7 @@ namespace Security.Rsa
                         else if (ReadElement(xtr, s, StringDecoder.Decode("E"), ref privateExponent)) ;
                         else
                         {
-                            string t = xtr.ReadString();
+                            xtr.ReadString();
                         }
                         break;
                     case XmlNodeType.EndElement:
